@@ -8,7 +8,6 @@
  * which it stops its timers, shows and refreshes the main window and unlocks the system.
  */
 using Caliburn.Micro;
-using INIFileParser;
 using EvlaNia.Data;
 using EvlaNia.Helpers;
 using EvlaNia.Properties;

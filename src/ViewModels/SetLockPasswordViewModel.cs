@@ -2,7 +2,6 @@ using Caliburn.Micro;
 using System.Windows.Controls;
 using System.Windows;
 using EvlaNia.Data;
-using EvlaNia.Models._AppData;
 
 namespace EvlaNia.ViewModels
 {

@@ -1,0 +1,11 @@
+namespace EvlaNia.Data
+{
+    public enum MessageBoxCustomType
+    {
+        Info,
+        Confirmation,
+        Success,
+        Warning,
+        Error
+    }
+}

@@ -1,0 +1,11 @@
+namespace EvlaNia.Data
+{
+    public enum MessageDialogButtonType
+    {
+        All,
+        Ok,
+        OK = Ok,
+        OkCancel,
+        YesNo
+    }
+}

@@ -1,0 +1,25 @@
+using Caliburn.Micro;
+
+namespace EvlaNia.Models
+{
+    public class CategoryModel : PropertyChangedBase
+    {
+        public int Id { get; set; }
+
+        private string _name;
+        public string Name
+        {
+            get => _name;
+            set
+            {
+                _name = value;
+                NotifyOfPropertyChange(() => Name);
+            }
+        }
+
+        /// <summary>
+        /// Only shown categories are offered to guests.
+        /// </summary>
+        public bool Show { get; set; }
+    }
+}
