@@ -4,6 +4,8 @@
  */
 using System.Windows;
 using Caliburn.Micro;
+using EvlaNia.Data;
+using EvlaNia.Services;
 using EvlaNia.ViewModels;
 
 namespace EvlaNia
@@ -22,7 +24,11 @@ namespace EvlaNia
 
         protected override void OnStartup(object sender, StartupEventArgs e)
         {
-
+            NotificationService.Init();
+            // The chat and request view models are shared through StaticData, and the main
+            // window reads both before any menu action opens them.
+            StaticData.MessageViewModel = new MessageViewModel();
+            StaticData.RequestViewModel = new RequestViewModel();
             DisplayRootViewFor<MainViewModel>();
         }
 

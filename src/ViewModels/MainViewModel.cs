@@ -187,7 +187,7 @@ namespace EvlaNia.ViewModels
         {
             get
             {
-                var hour = UsedTime.TotalHours > 10
+                var hour = UsedTime.TotalHours >= 10
                 ? $"{Math.Floor(UsedTime.TotalHours)}"
                 : $"0{Math.Floor(UsedTime.TotalHours)}";
                 return $"{hour}:{UsedTime:mm}";
@@ -202,7 +202,7 @@ namespace EvlaNia.ViewModels
         {
             get
             {
-                var hour = TimeRemaining.TotalHours > 10
+                var hour = TimeRemaining.TotalHours >= 10
                 ? $"{Math.Floor(TimeRemaining.TotalHours)}"
                 : $"0{Math.Floor(TimeRemaining.TotalHours)}";
                 return $"{hour}:{TimeRemaining:mm}";

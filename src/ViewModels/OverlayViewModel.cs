@@ -174,6 +174,8 @@ namespace EvlaNia.ViewModels
 
         public void KeyDown(ActionExecutionContext context)
         {
+            isExiting = true;
+            if (!exitTimer.IsEnabled) exitTimer.Start();
         }
 
         public void KeyUp(ActionExecutionContext context)

@@ -62,6 +62,7 @@ namespace EvlaNia.ViewModels
 
         public void CloseWindow()
         {
+            view.Close();
         }
 
         protected override void OnViewAttached(object view, object context)
