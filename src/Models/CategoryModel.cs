@@ -1,7 +1,10 @@
 using Caliburn.Micro;
+using Newtonsoft.Json;
 
 namespace EvlaNia.Models
 {
+    // Caliburn's PropertyChangedBase is a DataContract, which would keep these members out of the JSON.
+    [JsonObject(MemberSerialization.OptOut)]
     public class CategoryModel : PropertyChangedBase
     {
         public int Id { get; set; }

@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using Newtonsoft.Json;
 
 namespace EvlaNia.Models
 {
@@ -6,6 +7,8 @@ namespace EvlaNia.Models
     /// A product of the catalogue. Name and Stock notify, since the combo screen changes them in
     /// place on rows it already shows.
     /// </summary>
+    // Caliburn's PropertyChangedBase is a DataContract, which would keep these members out of the JSON.
+    [JsonObject(MemberSerialization.OptOut)]
     public class ServiceModel : PropertyChangedBase
     {
         public int Id { get; set; }

@@ -1,9 +1,9 @@
 /*
  * Stand-in for SocketSharp's TCPConnection (the library is not served here). One TCP connection
  * that carries whole messages: each is a 4-byte little-endian length, then that many bytes. A
- * client builds it from an address and port and calls ConnectAsync; a server wraps a TcpClient it
- * accepted. A background loop reads messages and raises OnReceive; a broken connection or a failed
- * connect raises OnConnectionException.
+ * client builds it from an address and port; a server wraps a TcpClient it accepted. Either calls
+ * ConnectAsync once its handlers are set; from then on a background loop reads messages and raises
+ * OnReceive. A broken connection or a failed connect raises OnConnectionException.
  */
 using System;
 using System.IO;
@@ -18,6 +18,7 @@ namespace SocketSharp.Tcp
         private readonly string host;
         private readonly int port;
         private readonly SemaphoreSlim sendLock = new SemaphoreSlim(1, 1);
+        private TcpClient accepted;
         private TcpClient client;
         private NetworkStream stream;
 
@@ -41,11 +42,16 @@ namespace SocketSharp.Tcp
 
         public TCPConnection(TcpClient accepted)
         {
-            Attach(accepted);
+            this.accepted = accepted;
         }
 
         public async Task ConnectAsync()
         {
+            if (accepted != null)
+            {
+                Attach(accepted);
+                return;
+            }
             for (int tries = 0; ; tries++)
             {
                 var candidate = new TcpClient();
