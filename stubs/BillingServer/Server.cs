@@ -362,7 +362,7 @@ namespace BillingServer
         {
             var order = OpenOrder(id);
             if (order == null) return $"No open order {id}";
-            var user = data.Users.First(x => x.Id == order.UserId);
+            var user = OwnerOf(order);
             var lines = orderDetails.Where(x => x.OrderId == order.Id).ToList();
             if (order.OrderTypeId == TopupType)
                 user.AccountBalance += order.Price;
@@ -388,7 +388,8 @@ namespace BillingServer
             if (order == null) return $"No open order {id}";
             order.OrderStatus = OrderModel.OrderStatusCode.Cancelled;
             order.Reason = reason;
-            SendToUser(data.Users.First(x => x.Id == order.UserId), OrdersUpdate(data.Users.First(x => x.Id == order.UserId)));
+            var user = OwnerOf(order);
+            SendToUser(user, OrdersUpdate(user));
             return Describe(order);
         }
 
@@ -457,7 +458,7 @@ namespace BillingServer
 
         private string Describe(OrderModel order)
         {
-            var user = data.Users.First(x => x.Id == order.UserId);
+            var user = OwnerOf(order);
             var lines = string.Join(", ", orderDetails.Where(x => x.OrderId == order.Id).Select(x => $"{x.ProductName} x{x.Quantity}"));
             return $"#{order.Id} {user.Username} type {order.OrderTypeId} status {order.OrderStatus} {order.Price:N0} {lines} {order.Description} {order.Reason}".TrimEnd();
         }
@@ -476,6 +477,11 @@ namespace BillingServer
         private SocketServerMessage Catalogue()
         {
             return new SocketServerMessage { Type = SocketServerMessageType.Update, Categories = data.Categories, Products = data.Products, Combos = data.Combos };
+        }
+
+        private UserModel OwnerOf(OrderModel order)
+        {
+            return data.Users.First(x => x.Id == order.UserId);
         }
 
         private UserModel FindUser(string username)
