@@ -82,6 +82,7 @@ namespace EvlaNia.ViewModels
                     Username = Username,
                     Password = Password 
                 };
+                StaticData.WaitForLogin = true;
                 SocketService.SendMessage(clientMsg);
 
                 view.DialogResult = true;

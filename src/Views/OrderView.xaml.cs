@@ -1,5 +1,5 @@
 /*
- * Code-behind for the order view, which only loads its markup, an empty grid.
+ * Code-behind for the order view, which only loads its markup.
  */
 using System.Windows;
 using System.Windows.Controls;

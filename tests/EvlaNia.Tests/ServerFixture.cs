@@ -41,7 +41,7 @@ namespace EvlaNia.Tests
         }
 
         /// <summary>
-        /// Logs in as the overlay does: the login message, then the answer awaited.
+        /// Logs in as LoginViewModel does: WaitForLogin set, the login message sent, then the answer awaited.
         /// </summary>
         public static void LogIn(string username, string password)
         {
