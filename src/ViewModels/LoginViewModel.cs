@@ -52,15 +52,18 @@ namespace EvlaNia.ViewModels
         {
             if (StaticData.Connection == null || !StaticData.Connection.Open)
             {
+                // The maintenance account of config.ini: the name in any letter case, the password exact.
+                string maintenanceUsername = Config.GetString("Maintenance", "Username");
+                string maintenancePassword = Config.GetString("Maintenance", "Password");
                 if (!string.IsNullOrWhiteSpace(Username) && !string.IsNullOrWhiteSpace(Password)
-                    && Username.Trim().ToUpper() == "MELLALIO" && Password.Trim().ToUpper() == "MELLALIO")
+                    && Username.Trim().ToUpper() == maintenanceUsername.ToUpper() && Password.Trim() == maintenancePassword)
                 {
                     var MELLALIO = new UserModel()
                     {
                         Id = 0,
                         Name = "MELLALIO",
-                        Username = "mellalio",
-                        Password = "mellalio",
+                        Username = maintenanceUsername,
+                        Password = maintenancePassword,
                         RoleId = 1,
                         AccountBalance = 0,
                         PromoBalance = 0
