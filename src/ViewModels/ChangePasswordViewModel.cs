@@ -3,6 +3,7 @@ using EvlaNia.Data;
 using EvlaNia.Models.SocketModel;
 using EvlaNia.Services;
 using System;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -112,6 +113,13 @@ namespace EvlaNia.ViewModels
                     NewPassword = NewPassword
                 };
                 SocketService.SendMessage(socketMsg);
+                // The server confirms with a user update that carries the new password; a refusal or
+                // a closed connection brings none within 5 seconds.
+                if (!SpinWait.SpinUntil(() => StaticData.User?.Password == NewPassword, 5000))
+                {
+                    MessageBoxCustom.Show("Đổi mật khẩu không thành công, hãy thử lại!");
+                    return;
+                }
                 MessageBoxCustom.Show("Đổi mật khẩu thành công!");
                 view.DialogResult = true;
                 view.Close();
