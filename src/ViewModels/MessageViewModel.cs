@@ -52,7 +52,8 @@ namespace EvlaNia.ViewModels
         public bool IsOpen => isOpen;
 
         /// <summary>
-        /// Blank or whitespace input is ignored. The input box is cleared before sending, and the
+        /// Blank or whitespace input is ignored; with no message list (no server session) the
+        /// missing server is reported. The input box is cleared before sending, and the
         /// message is added to the local list before it goes out, so it appears even if the socket
         /// send does not get through. Name and UserId come from StaticData.User, which must be
         /// signed in.
@@ -61,6 +62,11 @@ namespace EvlaNia.ViewModels
         {
             if (string.IsNullOrWhiteSpace(Message))
                 return;
+            if (ChatMessages == null)
+            {
+                MessageBoxCustom.Show("Không thể kết nối đến máy chủ", "Lỗi", MessageDialogButtonType.OK);
+                return;
+            }
             var message = new ChatMessage()
             {
                 CreatedAt = DateTime2.Now,

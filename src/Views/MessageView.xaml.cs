@@ -28,6 +28,12 @@ namespace EvlaNia.Views
             {
                 if (String.IsNullOrWhiteSpace(txtMessage.Text))
                     return;
+                var lstMessage = lsvMessage.ItemsSource as ObservableCollection<ChatMessage>;
+                if (lstMessage == null)
+                {
+                    MessageBoxCustom.Show("Không thể kết nối đến máy chủ", "Lỗi", MessageDialogButtonType.OK);
+                    return;
+                }
                 var user = StaticData.User;
                 var message = new ChatMessage
                 {
@@ -38,7 +44,6 @@ namespace EvlaNia.Views
                     UserId = user.Id
                 };
                 txtMessage.Text = "";
-                var lstMessage = lsvMessage.ItemsSource as ObservableCollection<ChatMessage>;
                 lstMessage.Add(message);
                 var messageToServer = new SocketClientMessage
                 {
