@@ -22,6 +22,9 @@ namespace EvlaNia.Services
             notifyIcon.Icon = Resources.MELLALIO_icon_client;
             notifyIcon.Text = "MELLALIO Billing";
             notifyIcon.Visible = false;
+            // The icon shows only while a balloon is up: it hides once the balloon is closed or clicked.
+            notifyIcon.BalloonTipClosed += (sender, e) => notifyIcon.Visible = false;
+            notifyIcon.BalloonTipClicked += (sender, e) => notifyIcon.Visible = false;
         }
 
         public static void ShowNotification(string message, string title = "", int timeout = 5000)
@@ -33,7 +36,6 @@ namespace EvlaNia.Services
 
             notifyIcon.Visible = true;
             notifyIcon.ShowBalloonTip(timeout);
-            notifyIcon.Visible = false;
         }
     }
 }
