@@ -80,11 +80,15 @@ namespace EvlaNia.Services
                         }
                         else
                             await Task.Delay(3000);
-                        socketConnectTimer.Start();
                     }
                     catch (Exception ex)
                     {
                         LogHelper.Warning(ex.Message);
+                    }
+                    finally
+                    {
+                        // Restarted after a failed attempt too, so reconnecting never stops.
+                        socketConnectTimer.Start();
                     }
                 });
             };
@@ -144,7 +148,15 @@ namespace EvlaNia.Services
                 if (StaticData.Connection.Open == false)
                 {
                     tmr.Stop();
-                    await StaticData.Connection.ConnectAsync();
+                    // A failed connect is logged and left to the reconnect timer of InitSocket.
+                    try
+                    {
+                        await StaticData.Connection.ConnectAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        LogHelper.Warning(ex.Message);
+                    }
                     SetTimerForConnection();
                 }
                 tmr.Dispose();
