@@ -12,6 +12,7 @@ using EvlaNia.Data;
 using EvlaNia.Helpers;
 using EvlaNia.Models;
 using EvlaNia.Properties;
+using SocketSharp.Tcp;
 using System;
 using System.Drawing.Imaging;
 using System.IO;
@@ -63,6 +64,10 @@ namespace EvlaNia.ViewModels
         /// </summary>
         private bool _isAdminSetting = true;
         private bool _isConnected;
+        /// <summary>
+        /// The connection whose events already update IsConnected.
+        /// </summary>
+        private TCPConnection watchedConnection;
 
         public UserModel User
         {
@@ -355,14 +360,19 @@ namespace EvlaNia.ViewModels
                 HourPrice = StaticData.HourPrice ?? HourPrice;
                 IsAdminSetting = true;
                 IsConnected = StaticData.Connection.Open;
-                StaticData.Connection.OnConnected += () =>
+                // The handlers are added once for each connection, not on every tick.
+                if (watchedConnection != StaticData.Connection)
                 {
-                    IsConnected = true;
-                };
-                StaticData.Connection.OnConnectionException += (ex) =>
-                {
-                    IsConnected = false;
-                };
+                    watchedConnection = StaticData.Connection;
+                    StaticData.Connection.OnConnected += () =>
+                    {
+                        IsConnected = true;
+                    };
+                    StaticData.Connection.OnConnectionException += (ex) =>
+                    {
+                        IsConnected = false;
+                    };
+                }
                 // Only accounts with RoleId above 1 are billed. Others get zero price, a fixed
                 // 99-hour display and IsAdminSetting off.
                 if (User.RoleId > 1)
@@ -404,8 +414,9 @@ namespace EvlaNia.ViewModels
                     {
                         // The quotient is the number of hours the balance buys. Worked example:
                         // balance 15000 at 10000 per hour gives 1.5, then Math.Ceiling(1.5 × 60) =
-                        // 90 minutes. At 1000 hours or more the value is pinned at 59999 minutes.
-                        var minutes = decimal.ToDouble(TotalBalance / this.HourPrice);
+                        // 90 minutes. At 1000 hours or more, or with no price, the value is pinned
+                        // at 59999 minutes.
+                        var minutes = this.HourPrice == 0 ? 1000 : decimal.ToDouble(TotalBalance / this.HourPrice);
                         var totalMinutes = minutes >= 1000 ? 59999 : Math.Ceiling(minutes * 60);
                         TimeRemaining = TimeSpan.FromMinutes(totalMinutes);
                         // Keeps the balance shown in the request window in step with the polled
@@ -450,13 +461,17 @@ namespace EvlaNia.ViewModels
         }
 
         /// <summary>
+        /// Created once by PlaySound and played again on each warning.
+        /// </summary>
+        private SoundPlayer warningPlayer;
+
+        /// <summary>
         /// SoundPlayer.Play plays asynchronously, so the timer callback returns at once.
         /// </summary>
         private void PlaySound()
         {
-            Stream sound = Resources.hettien;
-            var player = new SoundPlayer(sound);
-            player.Play();
+            if (warningPlayer == null) warningPlayer = new SoundPlayer(Resources.hettien);
+            warningPlayer.Play();
         }
 
         /// <summary>
