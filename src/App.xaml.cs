@@ -108,7 +108,7 @@ namespace EvlaNia
                 }
 
                 // Adds one outbound and one inbound allow rule for the executable's path, both
-                // under the current profile type. Any failure here is swallowed silently.
+                // under the current profile type. Any failure here is logged as a warning.
                 var ruleOut = firewall.CreateApplicationRule(firewall.GetProfile().Type, appTitle, WindowsFirewallHelper.FirewallAction.Allow, appPath);
                 ruleOut.Direction = WindowsFirewallHelper.FirewallDirection.Outbound;
                 rules.Add(ruleOut);
@@ -119,7 +119,7 @@ namespace EvlaNia
             }
             catch
             {
-
+                LogHelper.Warning("Lỗi khi cấu hình Firewall");
             }
         }
 

@@ -75,6 +75,12 @@ namespace EvlaNia.ViewModels
             if (!result) return;
 
             var combo = StaticData.Combos.FirstOrDefault(x => x.Id == currentModel.Id);
+            if (combo == null)
+            {
+                await MessageDialog.ShowAsync("Combo đã chọn không còn bán, hãy chọn combo khác");
+                LoadData(true);
+                return;
+            }
             if (combo?.Price > StaticData.User?.AccountBalance)
             {
                 await MessageDialog.ShowAsync("Không đủ tiền trong tài khoản!");

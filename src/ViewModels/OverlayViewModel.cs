@@ -520,6 +520,8 @@ namespace EvlaNia.ViewModels
             StaticData.OrderDetails.Clear();
             LoadingVisibility = Visibility.Visible;
             SystemHelper.Lock();
+            // A fresh timer, so its count starts again at zero.
+            InitConnectTimer();
             connectTimer.Start();
             
             // The shutdown timer is recreated if needed and started only when it is not already

@@ -149,15 +149,17 @@ namespace EvlaNia.ViewModels
             view.WindowState = WindowState.Minimized;
         }
         /// <summary>
-        /// Toggles maximize. Before maximizing, MaxHeight is capped to the working area, which
-        /// excludes the taskbar, so the window does not cover it; the icon shows the action the
-        /// next click will take.
+        /// Toggles maximize. Before maximizing, MaxHeight is capped to the working area of the
+        /// window's screen, which excludes the taskbar, so the window does not cover it. Screen
+        /// sizes are in pixels, so the height is divided by the DPI scale, as in MainView. The icon
+        /// shows the action the next click will take.
         /// </summary>
         public void MaximizeWindow()
         {
             if (view.WindowState != WindowState.Maximized)
             {
-                view.MaxHeight = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height;
+                view.MaxHeight = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(view).Handle).WorkingArea.Height
+                    / Microsoft.VisualStudio.Utilities.DpiAwareness.GetDpiYScale(view);
                 view.WindowState = WindowState.Maximized;
                 MaximizeIcon = PackIconKind.WindowRestore;
             }

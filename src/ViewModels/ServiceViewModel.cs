@@ -303,7 +303,7 @@ namespace EvlaNia.ViewModels
                 {
                     var oosString = "Những sản phẩm sau không đủ hoặc đã hết hàng:\n";
                     foreach (var product in outofstockProducts)
-                        oosString += $" + {product.Name} - SL mua: {product.Quantity} - Còn lại: {product.Stock}";
+                        oosString += $" + {product.Name} - SL mua: {product.Quantity} - Còn lại: {product.Stock}\n";
                     await MessageDialog.ShowAsync(oosString);
                 }
                 else
