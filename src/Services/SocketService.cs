@@ -70,7 +70,7 @@ namespace EvlaNia.Services
                                 LogHelper.WriteLine("Connected");
                                 var message = new SocketClientMessage
                                 {
-                                    Type = SockeClientMessageType.Connect,
+                                    Type = SocketClientMessageType.Connect,
                                     Username = StaticData.User != null ? StaticData.User.Username : null
                                 };
                                 SocketService.SendMessage(message);
@@ -136,7 +136,7 @@ namespace EvlaNia.Services
         {
             var message = new SocketClientMessage
             {
-                Type = SockeClientMessageType.Connect,
+                Type = SocketClientMessageType.Connect,
                 Username = StaticData.User != null ? StaticData.User.Username : null
             };
             SendMessage(message);

@@ -107,7 +107,7 @@ namespace EvlaNia.ViewModels
                 }
                 var socketMsg = new SocketClientMessage
                 {
-                    Type = SockeClientMessageType.ChangePassword,
+                    Type = SocketClientMessageType.ChangePassword,
                     Username = StaticData.User.Username,
                     Password = StaticData.User.Password,
                     NewPassword = NewPassword

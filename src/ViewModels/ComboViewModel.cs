@@ -102,7 +102,7 @@ namespace EvlaNia.ViewModels
 
             var clientMsg = new SocketClientMessage()
             {
-                Type = SockeClientMessageType.Combo,
+                Type = SocketClientMessageType.Combo,
                 ComboId = currentModel.Id,
                 ComboProductId = currentModel.HasCategory ? currentModel.SelectedProductId : -1,
                 Username = StaticData.User.Username,

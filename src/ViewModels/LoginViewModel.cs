@@ -81,7 +81,7 @@ namespace EvlaNia.ViewModels
             {
                 SocketClientMessage clientMsg = new SocketClientMessage() 
                 { 
-                    Type = SockeClientMessageType.Login, 
+                    Type = SocketClientMessageType.Login, 
                     Username = Username,
                     Password = Password 
                 };

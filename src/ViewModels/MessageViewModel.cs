@@ -79,7 +79,7 @@ namespace EvlaNia.ViewModels
             ChatMessages.Add(message);
             var socketMessage = new SocketClientMessage()
             {
-                Type = SockeClientMessageType.Communicate,
+                Type = SocketClientMessageType.Communicate,
                 UserMessage = message
             };
             SocketService.SendMessage(socketMessage);

@@ -541,7 +541,7 @@ namespace EvlaNia.ViewModels
             {
                 var logoutMessage = new Models.SocketModel.SocketClientMessage()
                 {
-                    Type = Models.SocketModel.SockeClientMessageType.Logout,
+                    Type = Models.SocketModel.SocketClientMessageType.Logout,
                     Username = StaticData.User.Username
                 };
                 Services.SocketService.SendMessage(logoutMessage);

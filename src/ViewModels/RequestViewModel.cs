@@ -215,7 +215,7 @@ namespace EvlaNia.ViewModels
         {
             var getProductDataMessage = new Models.SocketModel.SocketClientMessage()
             {
-                Type = Models.SocketModel.SockeClientMessageType.UpdateProducts
+                Type = Models.SocketModel.SocketClientMessageType.UpdateProducts
             };
             Services.SocketService.SendMessage(getProductDataMessage);
         }

@@ -365,7 +365,7 @@ namespace EvlaNia.ViewModels
                                 {
                                     var message = new SocketClientMessage
                                     {
-                                        Type = SockeClientMessageType.Buy,
+                                        Type = SocketClientMessageType.Buy,
                                         Products = productList,
                                         Description = description
                                     };

@@ -67,7 +67,7 @@ namespace EvlaNia.ViewModels
             {
                 var clientMsg = new SocketClientMessage
                 {
-                    Type = SockeClientMessageType.Topup,
+                    Type = SocketClientMessageType.Topup,
                     TopupAmount = _topupAmount,
                 };
                 SocketService.SendMessage(clientMsg);

@@ -47,7 +47,7 @@ namespace EvlaNia.Views
                 lstMessage.Add(message);
                 var messageToServer = new SocketClientMessage
                 {
-                    Type = SockeClientMessageType.Communicate,
+                    Type = SocketClientMessageType.Communicate,
                     UserMessage = message
                 };
                 SocketService.SendMessage(messageToServer);

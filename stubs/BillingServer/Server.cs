@@ -103,41 +103,41 @@ namespace BillingServer
             {
                 session.PcName = message.Name ?? session.PcName;
                 session.IpAddress = message.IpAddress ?? session.IpAddress;
-                if (message.Type != SockeClientMessageType.Connect && message.Type != SockeClientMessageType.Login
-                    && message.Type != SockeClientMessageType.UpdateProducts && session.User == null)
+                if (message.Type != SocketClientMessageType.Connect && message.Type != SocketClientMessageType.Login
+                    && message.Type != SocketClientMessageType.UpdateProducts && session.User == null)
                     return;
                 switch (message.Type)
                 {
-                    case SockeClientMessageType.Connect:
+                    case SocketClientMessageType.Connect:
                         Console.WriteLine($"{session.PcName} ({session.IpAddress}) connected");
                         // A PC that reconnects during a session names its user, and the session goes on.
                         var user = FindUser(message.Username);
                         if (user != null && session.User == null && SessionOf(user) == null) OpenSession(session, user);
                         break;
-                    case SockeClientMessageType.Login:
+                    case SocketClientMessageType.Login:
                         Login(session, message);
                         break;
-                    case SockeClientMessageType.Logout:
+                    case SocketClientMessageType.Logout:
                         EndSession(session);
                         break;
-                    case SockeClientMessageType.UpdateProducts:
+                    case SocketClientMessageType.UpdateProducts:
                         Send(session, Catalogue());
                         break;
-                    case SockeClientMessageType.Buy:
+                    case SocketClientMessageType.Buy:
                         Buy(session, message);
                         break;
-                    case SockeClientMessageType.Topup:
+                    case SocketClientMessageType.Topup:
                         if (message.TopupAmount <= 0) return;
                         NewOrder(session.User, TopupType, OrderModel.OrderStatusCode.Pending, message.TopupAmount, "");
                         Send(session, OrdersUpdate(session.User));
                         break;
-                    case SockeClientMessageType.Combo:
+                    case SocketClientMessageType.Combo:
                         BuyCombo(session, message);
                         break;
-                    case SockeClientMessageType.ChangePassword:
+                    case SocketClientMessageType.ChangePassword:
                         ChangePassword(session, message);
                         break;
-                    case SockeClientMessageType.Communicate:
+                    case SocketClientMessageType.Communicate:
                         if (message.UserMessage == null) return;
                         ChatOf(session.User).Add(message.UserMessage);
                         Console.WriteLine($"[chat] {session.User.Username}: {message.UserMessage.Message}");

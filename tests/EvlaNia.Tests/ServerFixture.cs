@@ -47,7 +47,7 @@ namespace EvlaNia.Tests
         {
             StaticData.IsLoginSuccess = null;
             StaticData.WaitForLogin = true;
-            SocketService.SendMessage(new SocketClientMessage { Type = SockeClientMessageType.Login, Username = username, Password = password });
+            SocketService.SendMessage(new SocketClientMessage { Type = SocketClientMessageType.Login, Username = username, Password = password });
             Assert.True(WaitFor(() => StaticData.IsLoginSuccess != null), "no login answer");
             StaticData.WaitForLogin = false;
         }

@@ -43,7 +43,7 @@ namespace EvlaNia.Tests
 
             SocketService.SendMessage(new SocketClientMessage
             {
-                Type = SockeClientMessageType.Buy,
+                Type = SocketClientMessageType.Buy,
                 Products = new[] { new SocketMessageProductModel { ProductId = 1, Quantity = 2 } }.ToList(),
                 Description = "ít đá"
             });
@@ -53,10 +53,10 @@ namespace EvlaNia.Tests
             Assert.Equal(30000m, purchase.Price);
             Assert.Contains(StaticData.OrderDetails, x => x.OrderId == purchase.Id && x.ProductName == "Coca-Cola" && x.Quantity == 2);
 
-            SocketService.SendMessage(new SocketClientMessage { Type = SockeClientMessageType.Topup, TopupAmount = 50000 });
+            SocketService.SendMessage(new SocketClientMessage { Type = SocketClientMessageType.Topup, TopupAmount = 50000 });
             Assert.True(WaitFor(() => StaticData.Orders.Any(x => x.OrderTypeId == 1 && x.Price == 50000)));
 
-            SocketService.SendMessage(new SocketClientMessage { Type = SockeClientMessageType.Combo, ComboId = 1, ComboProductId = -1, Username = "guest" });
+            SocketService.SendMessage(new SocketClientMessage { Type = SocketClientMessageType.Combo, ComboId = 1, ComboProductId = -1, Username = "guest" });
             Assert.True(WaitFor(() => StaticData.CurrentCombo != null));
             Assert.Equal(1, StaticData.CurrentCombo.ComboId);
             Assert.Equal(balance - 50000, StaticData.User.AccountBalance);
@@ -76,7 +76,7 @@ namespace EvlaNia.Tests
 
             SocketService.SendMessage(new SocketClientMessage
             {
-                Type = SockeClientMessageType.ChangePassword,
+                Type = SocketClientMessageType.ChangePassword,
                 Username = StaticData.User.Username,
                 Password = StaticData.User.Password,
                 NewPassword = "abc123"

@@ -107,7 +107,7 @@ namespace EvlaNia.Tests
 
                 SocketDataHelper.SocketDataHandler(new SocketServerMessage { Type = SocketServerMessageType.ConnectRequest });
                 Assert.True(WaitFor(() => announced.Count > 0));
-                Assert.Equal(SockeClientMessageType.Connect, announced[0].Type);
+                Assert.Equal(SocketClientMessageType.Connect, announced[0].Type);
                 Assert.Equal("guest", announced[0].Username);
             }
             finally

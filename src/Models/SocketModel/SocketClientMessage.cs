@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace EvlaNia.Models.SocketModel
 {
-    public enum SockeClientMessageType
+    public enum SocketClientMessageType
     {
         Connect,
         Login,
@@ -27,7 +27,7 @@ namespace EvlaNia.Models.SocketModel
     /// </summary>
     public class SocketClientMessage
     {
-        public SockeClientMessageType Type { get; set; }
+        public SocketClientMessageType Type { get; set; }
         public string Name { get; set; }
         public string IpAddress { get; set; }
         public string MacAddress { get; set; }
