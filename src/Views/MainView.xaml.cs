@@ -21,7 +21,7 @@ namespace EvlaNia.Views
             InitializeComponent();
             CreateScheduleJob();
 
-            SetFormPossition();
+            SetFormPosition();
         }
 
         public async void CreateScheduleJob()
@@ -38,20 +38,20 @@ namespace EvlaNia.Views
         
         private void Window_DpiChanged(object sender, DpiChangedEventArgs e)
         {
-            SetFormPossition();
+            SetFormPosition();
         }
 
         private void Window_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            SetFormPossition();
+            SetFormPosition();
         }
 
         private void Window_StateChanged(object sender, EventArgs e)
         {
-            SetFormPossition();
+            SetFormPosition();
         }
 
-        public void SetFormPossition()
+        public void SetFormPosition()
         {
             // Screen bounds are in physical pixels but Left is in device-independent units, so the
             // width is divided by the DPI scale. For example, a 1920-pixel screen at scale 1.5

@@ -21,10 +21,10 @@ namespace EvlaNia.Views
                 int originalLength = TopupAmount.Text.Length;
                 int originalSelection = TopupAmount.SelectionStart;
                 TopupAmount.Text = String.Format("{0:N0}", value);
-                int newLenght = TopupAmount.Text.Length;
-                if (newLenght > originalLength)
+                int newLength = TopupAmount.Text.Length;
+                if (newLength > originalLength)
                     originalSelection++;
-                if (newLenght < originalLength)
+                if (newLength < originalLength)
                     originalSelection--;
 
                 TopupAmount.SelectionStart = originalSelection < 0 ? 0 : originalSelection;
