@@ -37,8 +37,8 @@ namespace EvlaNia.ViewModels
 
         public void SetPassword(object sender)
         {
-            var test = sender as PasswordBox;
-            Password = test.Password;
+            var passwordBox = sender as PasswordBox;
+            Password = passwordBox.Password;
         }
 
         public LockViewModel(string psw)

@@ -101,8 +101,8 @@ namespace EvlaNia.ViewModels
 
         public void SetPassword(object sender)
         {
-            var test = sender as PasswordBox;
-            Password = test.Password;
+            var passwordBox = sender as PasswordBox;
+            Password = passwordBox.Password;
         }
 
         protected override void OnViewAttached(object view, object context)

@@ -416,8 +416,8 @@ namespace EvlaNia.ViewModels
                         // balance 15000 at 10000 per hour gives 1.5, then Math.Ceiling(1.5 × 60) =
                         // 90 minutes. At 1000 hours or more, or with no price, the value is pinned
                         // at 59999 minutes.
-                        var minutes = this.HourPrice == 0 ? 1000 : decimal.ToDouble(TotalBalance / this.HourPrice);
-                        var totalMinutes = minutes >= 1000 ? 59999 : Math.Ceiling(minutes * 60);
+                        var hours = this.HourPrice == 0 ? 1000 : decimal.ToDouble(TotalBalance / this.HourPrice);
+                        var totalMinutes = hours >= 1000 ? 59999 : Math.Ceiling(hours * 60);
                         TimeRemaining = TimeSpan.FromMinutes(totalMinutes);
                         // Keeps the balance shown in the request window in step with the polled
                         // account.

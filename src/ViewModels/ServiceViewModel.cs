@@ -287,9 +287,8 @@ namespace EvlaNia.ViewModels
 
         public async void closeBuy()
         {
-            // Least balance that must remain after the purchase; the refusal message below repeats
-            // the same 10000 as a literal.
-            var passwordAlert = 10000;
+            // Least balance that must remain after the purchase.
+            var extraMinBalance = 10000;
 
             // Deferred query: it is re-evaluated each time it is enumerated, so it always reflects
             // the rows' quantities at that moment.
@@ -325,12 +324,12 @@ namespace EvlaNia.ViewModels
                         {
                             await MessageDialog.ShowAsync("Không đủ tiền trong tài khoản!");
                         }
-                        else if ((StaticData.User?.AccountBalance - TotalPrice) < passwordAlert)
+                        else if ((StaticData.User?.AccountBalance - TotalPrice) < extraMinBalance)
                         {
                             // Example: a balance of 50,000 and a total of 45,000 leave 5,000,
                             // which is below the limit, so the order is refused and the message
                             // asks for at least 55,000.
-                            await MessageDialog.ShowAsync("Tài khoản còn lại sau khi mua phải trên 10,000đ !" + Environment.NewLine + $"Bạn cần tối thiểu {TotalPrice + 10000:N0}đ trong tài khoản để đặt mua."); ;
+                            await MessageDialog.ShowAsync("Tài khoản còn lại sau khi mua phải trên 10,000đ !" + Environment.NewLine + $"Bạn cần tối thiểu {TotalPrice + extraMinBalance:N0}đ trong tài khoản để đặt mua."); ;
                         }
                         else
                         {
