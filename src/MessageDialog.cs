@@ -56,7 +56,7 @@ namespace EvlaNia
         {
             // Closes the dialog host of StaticData.RequestViewModel's view first, so the new
             // dialog isn't opened while that host is still open.
-            if (StaticData.RequestViewModel != null && StaticData.RequestViewModel.view.dialogHost.IsOpen == true)
+            if (StaticData.RequestViewModel != null && StaticData.RequestViewModel.view.dialogHost.IsOpen)
                 StaticData.RequestViewModel.view.dialogHost.IsOpen = false;
 
             var dialog = new MessageDialog(Message, MessageDialogButtonType.Ok);
@@ -68,7 +68,7 @@ namespace EvlaNia
 
         public static async Task<bool> ShowAsync(String Message, MessageDialogButtonType Buttons)
         {
-            if (StaticData.RequestViewModel != null && StaticData.RequestViewModel.view.dialogHost.IsOpen == true)
+            if (StaticData.RequestViewModel != null && StaticData.RequestViewModel.view.dialogHost.IsOpen)
                 StaticData.RequestViewModel.view.dialogHost.IsOpen = false;
 
             var dialog = new MessageDialog(Message, Buttons);

@@ -117,8 +117,7 @@ namespace EvlaNia.Services
             tmr.Interval = 1000;
             tmr.Elapsed += (sender, e) =>
             {
-                var connected = StaticData.Connection.Open;
-                if (connected == true)
+                if (StaticData.Connection.Open)
                 {
                     tmr.Stop();
                     SendConnectRequest();
@@ -145,7 +144,7 @@ namespace EvlaNia.Services
             tmr.Interval = 1000;
             tmr.Elapsed += async (sender, e) =>
             {
-                if (StaticData.Connection.Open == false)
+                if (!StaticData.Connection.Open)
                 {
                     tmr.Stop();
                     // A failed connect is logged and left to the reconnect timer of InitSocket.

@@ -98,7 +98,7 @@ namespace EvlaNia.ViewModels
                 return;
             }
             var result = FirstTime ? true : MessageBoxCustom.Show("Xác nhận đổi mật khẩu?", Data.MessageBoxCustomType.Confirmation);
-            if (result.HasValue && result.Value)
+            if (result == true)
             {
                 if (!FirstTime && Password != StaticData.User.Password)
                 {

@@ -61,7 +61,7 @@ namespace EvlaNia.ViewModels
 
             if (DateTime2.Now < currentModel.BeginTime || DateTime2.Now > currentModel.EndTime)
             {
-                await MessageDialog.ShowAsync($"Chưa đến thời gian mở combo");
+                await MessageDialog.ShowAsync("Chưa đến thời gian mở combo");
                 return;
             }
 
@@ -69,7 +69,7 @@ namespace EvlaNia.ViewModels
             {
                 await MessageDialog.ShowAsync("Bạn đang sử dụng combo, không thể mua!");
                 return;
-            };
+            }
 
             var result = await MessageDialog.ShowAsync("Xác nhận mua combo?", MessageDialogButtonType.YesNo);
             if (!result) return;
@@ -81,16 +81,16 @@ namespace EvlaNia.ViewModels
                 LoadData(true);
                 return;
             }
-            if (combo?.Price > StaticData.User?.AccountBalance)
+            if (combo.Price > StaticData.User?.AccountBalance)
             {
                 await MessageDialog.ShowAsync("Không đủ tiền trong tài khoản!");
                 return;
             }
-            var balance = StaticData.User?.AccountBalance - combo?.Price;
+            var balance = StaticData.User?.AccountBalance - combo.Price;
             if (balance < extraMinBalance)
             {
                 await MessageDialog.ShowAsync($"Tài khoản còn lại sau khi mua phải trên 10,000đ !{Environment.NewLine}" +
-                    $"Bạn cần tối thiểu {combo?.Price + extraMinBalance:N0}đ trong tài khoản để mua.");
+                    $"Bạn cần tối thiểu {combo.Price + extraMinBalance:N0}đ trong tài khoản để mua.");
                 return;
             }
 

@@ -47,7 +47,7 @@ namespace EvlaNia.ViewModels
         /// Keeps the last known price; ProcessAccount only replaces it when StaticData.HourPrice
         /// has a value.
         /// </summary>
-        private decimal _hourPrice = new decimal(0.0);
+        private decimal _hourPrice = 0m;
         /// <summary>
         /// Polling timer created in InitProcessAccount; it ticks every three seconds on the
         /// dispatcher thread.
@@ -386,7 +386,7 @@ namespace EvlaNia.ViewModels
                         // through to the balance below.
                         if (DateTime2.Now >= StaticData.CurrentCombo.BeginTime && DateTime2.Now <= StaticData.CurrentCombo.EndTime)
                         {
-                            HourPrice = new decimal(0);
+                            HourPrice = 0m;
                             AccountBalance = User.AccountBalance;
                             PromotionBalance = User.PromoBalance;
                             TotalBalance = AccountBalance + PromotionBalance;
@@ -541,7 +541,7 @@ namespace EvlaNia.ViewModels
         {
             setLockPasswordViewModel = new SetLockPasswordViewModel();
             var result = windowManager.ShowDialog(setLockPasswordViewModel);
-            if(result != null && result == true)
+            if (result == true)
             {
                 var lockPassword = setLockPasswordViewModel.Password;
                 ShowOverlay(OverlayViewModel.OverlayMode.Lock, lockPassword);

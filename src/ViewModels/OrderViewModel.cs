@@ -150,7 +150,7 @@ namespace EvlaNia.ViewModels
                         orderType = "Mua hàng";
                         break;
                 }
-                var temp = new TempModel
+                OrderList.Add(new TempModel
                 {
                     Id = "HD" + (string.Format("{0}", order.Id).Length > 1 ? string.Format("{0}", order.Id) : string.Format("0{0}", order.Id)),
                     Type = orderType,
@@ -158,8 +158,7 @@ namespace EvlaNia.ViewModels
                     Price = order.Price,
                     Status = status,
                     Time = order.CreateAt
-                };
-                OrderList.Add(temp);
+                });
             }
         }
     }

@@ -130,7 +130,7 @@ namespace EvlaNia.ViewModels
                 // Stopping and starting restarts the countdown, so each key press pushes the idle
                 // shutdown back by a full interval; a stopped timer, as in Lock mode, stays
                 // stopped.
-                if (shutdownTimer != null && shutdownTimer.IsEnabled == true)
+                if (shutdownTimer != null && shutdownTimer.IsEnabled)
                 {
                     shutdownTimer.Stop();
                     shutdownTimer.Start();
@@ -142,7 +142,7 @@ namespace EvlaNia.ViewModels
                     // submitted credentials, and the answer is then awaited through the timers
                     // rather than here.
                     bool? result = windowManager.ShowDialog(loginViewModel);
-                    if (result.HasValue && result.Value == true)
+                    if (result == true)
                     {
                         // The loading timer ends the attempt after 5 s while the login timer polls
                         // every 500 ms for the result; whichever finishes first stops the other.
@@ -159,7 +159,7 @@ namespace EvlaNia.ViewModels
                     // the overlay and hands the existing session back.
                     lockViewModel = new LockViewModel(LockPassword);
                     bool? result = windowManager.ShowDialog(lockViewModel);
-                    if (result.HasValue && result.Value == true)
+                    if (result == true)
                     {
                         closeable = true;
                         view.Close();
@@ -572,7 +572,7 @@ namespace EvlaNia.ViewModels
         /// </summary>
         private void HandlerLockMode()
         {
-            if (shutdownTimer != null && shutdownTimer.IsEnabled == true) shutdownTimer.Stop();
+            if (shutdownTimer != null && shutdownTimer.IsEnabled) shutdownTimer.Stop();
         }
     }
 }

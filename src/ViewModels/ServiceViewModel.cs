@@ -47,7 +47,7 @@ namespace EvlaNia.ViewModels
                 // Ties the snackbar to the basket: it opens whenever at least one unit is selected
                 // and closes when the count drops to zero, including the reset after an order is
                 // sent.
-                SnackbarOpen = value > 0 ? true : false;
+                SnackbarOpen = value > 0;
             }
         }
 
@@ -279,7 +279,7 @@ namespace EvlaNia.ViewModels
             // dialog returns true, so cancelling or closing it keeps the old text.
             var view = new EditNoteView(Note);
             var result = view.ShowDialog();
-            if (result != null && result.Value)
+            if (result == true)
             {
                 Note = view.Note;
             }
@@ -318,7 +318,7 @@ namespace EvlaNia.ViewModels
 
                     // Checks run in this order: enough balance, then enough left over, then a live
                     // connection. The guest sees only the first problem found.
-                    if (result == true)
+                    if (result)
                     {
                         if (TotalPrice > StaticData.User?.AccountBalance)
                         {
@@ -329,7 +329,7 @@ namespace EvlaNia.ViewModels
                             // Example: a balance of 50,000 and a total of 45,000 leave 5,000,
                             // which is below the limit, so the order is refused and the message
                             // asks for at least 55,000.
-                            await MessageDialog.ShowAsync("Tài khoản còn lại sau khi mua phải trên 10,000đ !" + Environment.NewLine + $"Bạn cần tối thiểu {TotalPrice + extraMinBalance:N0}đ trong tài khoản để đặt mua."); ;
+                            await MessageDialog.ShowAsync("Tài khoản còn lại sau khi mua phải trên 10,000đ !" + Environment.NewLine + $"Bạn cần tối thiểu {TotalPrice + extraMinBalance:N0}đ trong tài khoản để đặt mua.");
                         }
                         else
                         {
@@ -436,8 +436,8 @@ namespace EvlaNia.ViewModels
         public void LoadData(bool reloadAll = false)
         {
             // Only shown categories and enabled products with stock above zero take part.
-            var categories = StaticData.Categories.Where(x => x.Show == true).ToList();
-            var products = StaticData.Products.Where(x => x.IsEnabled == true && x.Stock > 0).ToList();
+            var categories = StaticData.Categories.Where(x => x.Show).ToList();
+            var products = StaticData.Products.Where(x => x.IsEnabled && x.Stock > 0).ToList();
 
             // The inner join on CategoryId keeps only products whose category is in the shown
             // list, e.g. an enabled product in a hidden category is dropped.

@@ -48,7 +48,7 @@ namespace EvlaNia.ViewModels
             var alertMsg = "Xác nhận nạp " + topupAmount + "đ ?";
 
             var result = await MessageDialog.ShowAsync(alertMsg, MessageDialogButtonType.YesNo);
-            if (result == false)
+            if (!result)
                 return;
 
             // The minimum is checked on the stored rounded amount, after the guest has already
