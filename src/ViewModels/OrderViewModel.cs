@@ -119,16 +119,16 @@ namespace EvlaNia.ViewModels
                 product = product.Trim('\r', '\n');
                 switch (order.OrderStatus)
                 {
-                    case 0:
+                    case OrderModel.OrderStatusCode.Pending:
                         status = "Đang chờ";
                         break;
-                    case 1:
+                    case OrderModel.OrderStatusCode.Processing:
                         status = "Đang chuẩn bị";
                         break;
-                    case 2:
+                    case OrderModel.OrderStatusCode.Completed:
                         status = "Hoàn tất";
                         break;
-                    case 3:
+                    case OrderModel.OrderStatusCode.Cancelled:
                         status = $"Đã huỷ{Environment.NewLine}({order.Reason})";
                         break;
                     default:
