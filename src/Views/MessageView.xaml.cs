@@ -5,10 +5,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using EvlaNia.Data;
-using EvlaNia.Helpers;
 using EvlaNia.Models;
-using EvlaNia.Models.SocketModel;
-using EvlaNia.Services;
+using EvlaNia.ViewModels;
 
 namespace EvlaNia.Views
 {
@@ -26,31 +24,9 @@ namespace EvlaNia.Views
         {
             if (e.Key == Key.Return)
             {
-                if (String.IsNullOrWhiteSpace(txtMessage.Text))
-                    return;
-                var lstMessage = lsvMessage.ItemsSource as ObservableCollection<ChatMessage>;
-                if (lstMessage == null)
-                {
-                    MessageBoxCustom.Show("Không thể kết nối đến máy chủ", "Lỗi", MessageDialogButtonType.OK);
-                    return;
-                }
-                var user = StaticData.User;
-                var message = new ChatMessage
-                {
-                    CreatedAt = DateTime2.Now,
-                    IsServer = false,
-                    Message = txtMessage.Text,
-                    Name = user.Username,
-                    UserId = user.Id
-                };
-                txtMessage.Text = "";
-                lstMessage.Add(message);
-                var messageToServer = new SocketClientMessage
-                {
-                    Type = SocketClientMessageType.Communicate,
-                    UserMessage = message
-                };
-                SocketService.SendMessage(messageToServer);
+                // The box is bound to Message, so the view model's Send reads what was typed and
+                // makes the same checks as the Send button.
+                (DataContext as MessageViewModel)?.Send();
                 e.Handled = true;
             }
         }
